@@ -1,0 +1,7 @@
+/// <summary>
+/// Implemented by objects that can flip their layout.
+/// </summary>
+public interface IMirrorable
+{
+    void Mirror();
+}
