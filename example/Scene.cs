@@ -78,6 +78,7 @@ public class Scene
     public LevelGenerator Level;
     public Tilemap Ground, Liquid;
     public Transform RoomObjects;
+    public Room StartingRoom;
     public Room[] Rooms;
     public PlayerController Player;
     public PlayerWeapon Weapon;
@@ -122,7 +123,7 @@ public class Scene
         GameObject entrance = Marker(prefabs, "Entrance", default, 1f, Director.EnterRoom, true);
         GameObject exit = Marker(prefabs, "Exit", default, 1f, Director.ExitRoom, false);
         entrance.GetComponent<BoxCollider2D>().offset = exit.GetComponent<BoxCollider2D>().offset = new(0.5f, 0.5f);
-        Room start = MakeRoom(prefabs, "Start", StartRoom, false);
+        StartingRoom = MakeRoom(prefabs, "Start", StartRoom, false);
         Rooms = new[] { MakeRoom(prefabs, "Cave", CaveRoom, false), MakeRoom(prefabs, "Pool", PoolRoom, false), MakeRoom(prefabs, "Slope", SlopeRoom, true) };
 
         GameObject level = Child(scene, "Level", default);
@@ -137,7 +138,7 @@ public class Scene
         TileBaseSet mirrorSet = ScriptableObject.CreateInstance<TileBaseSet>();
         mirrorSet.Set = new TileBase[0];
         mirrorSet.Couples = new[] { new TileBaseSet.TileBaseCouple { A = Tiles['/'], B = Tiles['\\'] } };
-        Level = level.AddComponent<LevelGenerator>().Set("StartingRoom", start).Set("RandomRooms", Rooms)
+        Level = level.AddComponent<LevelGenerator>().Set("StartingRoom", StartingRoom).Set("RandomRooms", Rooms)
             .Set("Background", background).Set("Ground", Ground).Set("Liquid", Liquid).Set("Foreground", foreground)
             .Set("MirrorTileSet", mirrorSet).Set("RoomObjectsParent", RoomObjects)
             .Set("EntranceTrigger", entrance).Set("ExitTrigger", exit);
@@ -182,10 +183,10 @@ public class Scene
         int ground = 1 << LayerMask.NameToLayer("Ground");
         Player.Ground = Check(player, "Ground Check", new(0, 0), new(0.6f, 0.1f), ground, 0.1f);
         Player.Top = Check(player, "Top Check", new(0, 1.6f), new(0.6f, 0.1f), ground, 0f);
-        Player.Left = Check(player, "Left Check", new(-0.45f, 0.6f), new(0.1f, 0.8f), ground, 0f);
-        Player.Right = Check(player, "Right Check", new(0.45f, 0.6f), new(0.1f, 0.8f), ground, 0f);
-        Player.LeftLedge = Check(player, "Left Ledge Check", new(-0.45f, 1.4f), new(0.1f, 0.3f), ground, 0f);
-        Player.RightLedge = Check(player, "Right Ledge Check", new(0.45f, 1.4f), new(0.1f, 0.3f), ground, 0f);
+        Player.Left = Check(player, "Left Check", new(-0.45f, 0.6f), new(0.2f, 0.8f), ground, 0f);
+        Player.Right = Check(player, "Right Check", new(0.45f, 0.6f), new(0.2f, 0.8f), ground, 0f);
+        Player.LeftLedge = Check(player, "Left Ledge Check", new(-0.45f, 1.4f), new(0.2f, 0.3f), ground, 0f);
+        Player.RightLedge = Check(player, "Right Ledge Check", new(0.45f, 1.4f), new(0.2f, 0.3f), ground, 0f);
         Player.Water = Check(player, "Water Check", new(0, 0.8f), default, 1 << LayerMask.NameToLayer("Water"), 0f);
         Player.Water.Type = ObstacleCheck.CheckType.Circle;
         Player.Water.CircleRadius = 0.3f;
