@@ -9,7 +9,7 @@ public class TemplateObject : MonoBehaviour
 
 
     /// <summary>
-    /// Returns null for an empty roll, and offset is applied only for the last variant.
+    /// Returns null for an empty roll; offset is the chosen variant's.
     /// </summary>
     public GameObject GetRandomVariant(out Vector2 offset)
     {
@@ -37,7 +37,7 @@ public class TemplateObject : MonoBehaviour
         {
             if (Director.Instance.Random.Next(0, totalWeight) < Variants[index].Weight)
             {
-                return Variants[index].Prefab;
+                break;
             }
             totalWeight -= Variants[index].Weight;
         }
