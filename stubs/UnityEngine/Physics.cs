@@ -15,18 +15,19 @@ namespace UnityEngine
         public float Lo(int axis) => axis == 0 ? C.x - H.x : C.y - H.y;
         public float Hi(int axis) => axis == 0 ? C.x + H.x : C.y + H.y;
 
-        // Touching edges do not overlap.
+        // Touching edges do not overlap, nor do edges that rounding put a hair inside each other.
         public bool Overlaps(Shape o)
         {
+            const float Touch = 1e-4f;
             Vector2 d = new(Mathf.Abs(C.x - o.C.x), Mathf.Abs(C.y - o.C.y));
-            if (R > 0f && o.R > 0f) { return d.magnitude < R + o.R; }
+            if (R > 0f && o.R > 0f) { return d.magnitude < R + o.R - Touch; }
             if (R > 0f || o.R > 0f)
             {
                 Shape box = R > 0f ? o : this;
-                float r = Mathf.Max(R, o.R);
+                float r = Mathf.Max(R, o.R) - Touch;
                 return new Vector2(Mathf.Max(d.x - box.H.x, 0f), Mathf.Max(d.y - box.H.y, 0f)).sqrMagnitude < r * r;
             }
-            return d.x < H.x + o.H.x && d.y < H.y + o.H.y;
+            return d.x < H.x + o.H.x - Touch && d.y < H.y + o.H.y - Touch;
         }
     }
 
