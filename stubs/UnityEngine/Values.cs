@@ -134,7 +134,6 @@ namespace UnityEngine
         public static Color magenta => new(1, 0, 1, 1);
         public static Color yellow => new(1, 0.92f, 0.016f, 1);
         public static Color green => new(0, 1, 0, 1);
-        public static Color cyan => new(0, 1, 1, 1);
     }
 
     public struct BoundsInt
@@ -147,7 +146,6 @@ namespace UnityEngine
         public Vector3 center => new(position.x + size.x / 2f, position.y + size.y / 2f, position.z + size.z / 2f);
 
         public bool Contains(Vector3Int p) => p.x >= min.x && p.y >= min.y && p.z >= min.z && p.x < max.x && p.y < max.y && p.z < max.z;
-        public override string ToString() => $"(position {position}, size {size})";
     }
 
     public struct LayerMask
