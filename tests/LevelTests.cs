@@ -72,7 +72,6 @@ public class LevelTests
         DifficultyObject[] NewHazards() => s.RoomObjects.Cast<Transform>().Where(t => t.position.y < 0)
             .Select(t => t.GetComponent<DifficultyObject>()).Where(d => d != null).ToArray();
 
-        int placed = 0;
         for (int i = 0; i < 12; i++)
         {
             s.Director.ExitRoom();
@@ -80,10 +79,10 @@ public class LevelTests
             Assert.InRange(hazards.Sum(h => h.Cost), 1, s.Director.Difficulty);
             // The player entered no room, so nothing that needs depth shows.
             Assert.DoesNotContain(hazards, h => h.MinDepth > 0);
-            placed += hazards.Length;
         }
 
-        s.Place(NewHazards()[0].transform.position.x, NewHazards()[0].transform.position.y - 0.5f);
+        Vector3 hazard = NewHazards()[0].transform.position;
+        s.Place(hazard.x, hazard.y - 0.5f);
         Play.Frames(1);
         Assert.Equal(2, s.Hearts.Count(h => h.enabled));
 
