@@ -107,12 +107,14 @@ namespace UnityEngine
         internal static void Step(float dt)
         {
             List<Collider2D> colliders = Engine.Live<Collider2D>().Where(c => c.Live).ToList();
-            List<Collider2D> solids = colliders.Where(c => !c.isTrigger && c.Body == null).ToList();
+            // Which body each collider moves with, looked up once for the step.
+            Dictionary<Collider2D, Rigidbody2D> bodyOf = colliders.ToDictionary(c => c, c => c.Body);
+            List<Collider2D> solids = colliders.Where(c => !c.isTrigger && bodyOf[c] == null).ToList();
             foreach (Rigidbody2D body in Engine.Live<Rigidbody2D>())
             {
                 body.velocity = (body.velocity + (body.Force + Vector2.down * 9.81f * body.gravityScale) * dt) * (1f / (1f + body.drag * dt));
                 body.Force = Vector2.zero;
-                List<Collider2D> own = colliders.Where(c => !c.isTrigger && c.Body == body).ToList();
+                List<Collider2D> own = colliders.Where(c => !c.isTrigger && bodyOf[c] == body).ToList();
                 Vector2 step = body.velocity * dt;
                 float dx = Move(own, solids, 0, step.x), dy;
                 if (dx != step.x) { body.velocity = new(0f, body.velocity.y); }
@@ -124,9 +126,10 @@ namespace UnityEngine
 
             // Triggers against the colliders of bodies: enter, stay and exit.
             HashSet<(Collider2D, Collider2D)> touching = new();
+            List<Collider2D> onBodies = colliders.Where(c => bodyOf[c] != null).ToList();
             foreach (Collider2D trigger in colliders.Where(c => c.isTrigger))
             {
-                foreach (Collider2D other in colliders.Where(c => c != trigger && c.Body != null))
+                foreach (Collider2D other in onBodies.Where(c => c != trigger))
                 {
                     if (other.Shapes(default).Any(s => Hits(trigger, s))) { touching.Add((trigger, other)); }
                 }
