@@ -91,10 +91,8 @@ public class LevelGenerator : MonoBehaviour
             } while (DontRepeatCount > 0 && _lastRoomIndices.Contains(index) && attempts > 0);
 
             // throw an exception if ran out of attempts
-            if (attempts == 0)
+            if (DontRepeatCount > 0 && _lastRoomIndices.Contains(index))
             {
-                // Also fires when a valid index is drawn on the final attempt, because attempts is
-                // zero either way.
                 throw new Exception($"Level generator ran out of available rooms within {SELECT_ROOM_ATTEMPTS} attempts!");
             }
 
@@ -144,10 +142,12 @@ public class LevelGenerator : MonoBehaviour
         Background.ClearAllTiles();
         Ground.ClearAllTiles();
         Liquid.ClearAllTiles();
+        Foreground.ClearAllTiles();
         // remove the extra bounds
         Background.CompressBounds();
         Ground.CompressBounds();
         Liquid.CompressBounds();
+        Foreground.CompressBounds();
 
         // spawn starting room
         SpawnRoom(StartingRoom);
@@ -261,13 +261,18 @@ public class LevelGenerator : MonoBehaviour
 
 
         // create camera bounds
-        AddCameraBounds(room, roomOffset);
+        AddCameraBounds(room, mirror, roomOffset);
 
 
         // cache current room bounds
         _currentRoomBounds = bounds;
-        // Encapsulate returns room-local bounds, so they are moved into level space here.
+        // Encapsulate returns room-local bounds, so they are mirrored as CopyTiles stamps them and
+        // moved into level space here.
         _currentRoomBounds.position += (Vector3Int)roomOffset;
+        if (mirror)
+        {
+            _currentRoomBounds.position -= new Vector3Int(Mathf.FloorToInt(2 * bounds.center.x), 0, 0);
+        }
         // cache current and previous room bounds
         _currentAndPreviousRoomBounds = Helper.Encapsulate(_previousRoomBounds, _currentRoomBounds);
     }
@@ -372,10 +377,13 @@ public class LevelGenerator : MonoBehaviour
             // clean old locations and move relocate new
             foreach (int index in indices)
             {
+                // A tile at the start of a row has no cell to its left in the block, so it stays.
+                if (index % width == 0)
+                {
+                    continue;
+                }
                 TileBase tile = tiles[index];
                 tiles[index] = null;
-                // Assumes the index is never at the start of a row. At index 0 this throws, and at
-                // other row starts the tile moves to the previous row.
                 tiles[index - 1] = tile;
             }
         }
@@ -691,7 +699,7 @@ public class LevelGenerator : MonoBehaviour
     /// </summary>
     /// <param name="room">Room to map out the confiner for.</param>
     /// <param name="roomOffset">Offset from 0, 0, which can happen when negative x offset is used.</param>
-    private void AddCameraBounds(Room room, Vector2Int roomOffset)
+    private void AddCameraBounds(Room room, bool mirror, Vector2Int roomOffset)
     {
         // create new object
         GameObject bounds = new("Camera bounds");
@@ -700,8 +708,12 @@ public class LevelGenerator : MonoBehaviour
 
         // add camera bounds component
         CameraBounds boundsObject = bounds.AddComponent<CameraBounds>();
-        // Copies the room's camera rect into level space.
+        // Copies the room's camera rect into level space, mirrored as the room's tiles are.
         boundsObject.Bounds = new(room.CameraBounds.position + (Vector3Int)roomOffset, room.CameraBounds.size);
+        if (mirror)
+        {
+            boundsObject.Bounds.position -= new Vector3Int(Mathf.FloorToInt(2 * room.CameraBounds.center.x), 0, 0);
+        }
         // The component is added only as a data holder for the bounds; the collider is what lets
         // room entry and exit be detected.
         boundsObject.enabled = false;

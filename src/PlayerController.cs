@@ -291,7 +291,7 @@ public class PlayerController : MonoBehaviour
 			//get current direction
 			float velocitySign = Sign(_horizontalVelocity);
 			//find to which power of wait to accelerate with
-			float acceleration = Mathf.Approximately(moveSign, velocitySign)
+			float acceleration = Mathf.Approximately(moveSign, velocitySign) || velocitySign == 0f
 								? moveSign * Acceleration
 								: moveSign * Decceleration;
 			//add velocity based on find power

@@ -42,7 +42,14 @@ public class LevelTests
     public void AMirroredRoomIsFlippedWithItsCoupleSwapped()
     {
         Scene s = Play.Load();
-        s.Level.Set("RandomRooms", new[] { s.Rooms[2] }).Set("DontRepeatCount", 0);
+        // A mirror-set tile past the slope room's right wall, under camera bounds widened over it.
+        TileBase marker = ScriptableObject.CreateInstance<TileBase>();
+        s.Rooms[2].Ground.SetTile(new Vector3Int(8, -1, 0), marker);
+        s.Rooms[2].CameraBounds = new(new(-7, -7, 0), new(16, 8, 1));
+        TileBaseSet set = ScriptableObject.CreateInstance<TileBaseSet>();
+        set.Set = new[] { marker };
+        set.Couples = new[] { new TileBaseSet.TileBaseCouple { A = Scene.Tiles['/'], B = Scene.Tiles['\\'] } };
+        s.Level.Set("RandomRooms", new[] { s.Rooms[2] }).Set("DontRepeatCount", 0).Set("MirrorTileSet", set);
         Play.Frames(1);
         s.Director.EnterRoom();
         s.Director.EnterRoom();
@@ -62,6 +69,13 @@ public class LevelTests
         Transform blade = s.Objects("Blade").Single(b => b.position.y < 0);
         Assert.Equal(new Vector3(-4.5f, -2.5f, 0), blade.position);
         Assert.Equal(330f, blade.eulerAngles.z, 3);
+
+        // The set tile, mirrored to the start of its row, stays in that row; the camera's and the
+        // level's bounds are mirrored with the room, so the next shift keeps the tile.
+        Assert.Equal(marker, Tile(s, -11, -1));
+        Assert.Equal(-11, s.Objects("Camera bounds").Last().GetComponent<CameraBounds>().Bounds.position.x);
+        s.Director.ExitRoom();
+        Assert.Equal(marker, Tile(s, -4, 7));
     }
 
     [Fact]
