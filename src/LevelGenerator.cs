@@ -69,7 +69,7 @@ public class LevelGenerator : MonoBehaviour
 
 
     /// <summary>
-    /// Set to an empty bounds at startup, and nothing shown here assigns it afterward.
+    /// Set to an empty bounds at startup, and nothing assigns it afterward.
     /// </summary>
     public static BoundsInt CurrentRoomBounds { get; private set; } = new();
 
@@ -227,7 +227,7 @@ public class LevelGenerator : MonoBehaviour
             // only one of each exists.
             if (_entrance == null)
             {
-                // spawn trigger relative to roomoffset
+                // spawn trigger relative to roomOffset
                 _entrance = Instantiate(EntranceTrigger, (Vector3Int)(roomOffset + entranceOffset), Quaternion.identity, RoomObjectsParent).GetComponent<Trigger>();
             }
             else
@@ -244,7 +244,7 @@ public class LevelGenerator : MonoBehaviour
         // trigger's own events.
         if (_exit == null)
         {
-            // spawn trigger relative to roomoffset
+            // spawn trigger relative to roomOffset
             _exit = Instantiate(ExitTrigger, (Vector3Int)(roomOffset + exitOffset), Quaternion.identity, RoomObjectsParent).GetComponent<Trigger>();
         }
         else
@@ -326,7 +326,7 @@ public class LevelGenerator : MonoBehaviour
 
         // shift selection
         BoundsInt newSelection = selection;
-        newSelection.position = newSelection.position += (Vector3Int)offset;
+        newSelection.position += (Vector3Int)offset;
 
         // set tiles back at new location
         tileMap.SetTilesBlock(newSelection, tiles);
@@ -432,7 +432,7 @@ public class LevelGenerator : MonoBehaviour
     /// <summary>
     /// Only the hazard budget is spent here. Enemy and modifier budgets are computed but not used.
     /// </summary>
-    private void PopulateWithDanger(Room room, Transform parent, bool mirror, Vector2Int roomoffset)
+    private void PopulateWithDanger(Room room, Transform parent, bool mirror, Vector2Int roomOffset)
     {
         // skip this step entirely if difficulty is set to zero
         if (Director.Instance.Difficulty == 0)
@@ -443,7 +443,7 @@ public class LevelGenerator : MonoBehaviour
         // compute difficulty budget
         CalculateBudgets(room, Director.Instance.Difficulty, out int hazardBudget, out int enemyBudget, out int modBudget);
         // place hazards
-        hazardBudget = PlaceHazards(room, mirror, roomoffset, hazardBudget, out int hazardsPlaced);
+        hazardBudget = PlaceHazards(room, mirror, roomOffset, hazardBudget, out int hazardsPlaced);
     }
 
 
@@ -467,7 +467,7 @@ public class LevelGenerator : MonoBehaviour
             // because positions are continuous.
             position.x = -position.x;
         }
-        position += (Vector2)roomOffset;
+        position += roomOffset;
 
         // randomness
         if (template.MaxOffset > 0)
@@ -496,7 +496,7 @@ public class LevelGenerator : MonoBehaviour
         {
             position.x = -position.x;
         }
-        position += (Vector2)roomOffset;
+        position += roomOffset;
 
         GameObject instance = Instantiate(prefab, position, prefab.transform.rotation, parent);
         if (mirror)
@@ -559,10 +559,10 @@ public class LevelGenerator : MonoBehaviour
     /// Populates the room with hazards according to its hazard transform and provided budet budget.
     /// </summary>
     /// <param name="room">Room base to use.</param>
-    /// <param name="roomoffset">Position offset for elements in this room.</param>
+    /// <param name="roomOffset">Position offset for elements in this room.</param>
     /// <param name="hazardBudget">Budget to populate the field with.</param>
     /// <returns>Remainder of budget, should be 0 if done correctly.</returns>
-    private int PlaceHazards(Room room, bool mirror, Vector2Int roomoffset, int hazardBudget, out int hazardsPlaced)
+    private int PlaceHazards(Room room, bool mirror, Vector2Int roomOffset, int hazardBudget, out int hazardsPlaced)
     {
         // zero or negative budget
         hazardsPlaced = 0;
@@ -571,7 +571,7 @@ public class LevelGenerator : MonoBehaviour
         List<int> indices = new();
 
         // emergency brake
-        int brakeLock = LevelGenerator.PLACEMENT_ATTEMPTS;
+        int brakeLock = PLACEMENT_ATTEMPTS;
 
         // try placing til budget is out
         int nextCheapest = 0;
@@ -597,12 +597,12 @@ public class LevelGenerator : MonoBehaviour
                 TemplateObject template = target.GetComponent<TemplateObject>();
                 if (template != null)
                 {
-                    InstantiateTemplate(template, RoomObjectsParent, mirror, roomoffset);
+                    InstantiateTemplate(template, RoomObjectsParent, mirror, roomOffset);
                 }
                 else
                 {
                     // spawn prefab
-                    InstantiatePrefab(target.gameObject, RoomObjectsParent, mirror, roomoffset);
+                    InstantiatePrefab(target.gameObject, RoomObjectsParent, mirror, roomOffset);
                 }
 
                 // add to placements
@@ -625,7 +625,7 @@ public class LevelGenerator : MonoBehaviour
         // notify when the placement failed
         if (brakeLock <= 0)
         {
-            Debug.LogWarning($"Failed to populate room '{room.name}' with hazards within {LevelGenerator.PLACEMENT_ATTEMPTS} attempts!");
+            Debug.LogWarning($"Failed to populate room '{room.name}' with hazards within {PLACEMENT_ATTEMPTS} attempts!");
         }
 
         return hazardBudget;
