@@ -45,12 +45,12 @@ public class Room : MonoBehaviour
     public bool HasEntrance { get => Entrances != null && Entrances.Length > 0; }
 
 
-    /// <summary>
-    /// Throws if Exits is null or empty, so every room needs at least one exit.
-    /// </summary>
     public Vector2Int RandomEntrance { get => Entrances[Director.Instance.Random.Next(0, Entrances.Length)]; }
 
 
+    /// <summary>
+    /// Throws if Exits is null or empty, so every room needs at least one exit.
+    /// </summary>
     public Vector2Int RandomExit { get => Exits[Director.Instance.Random.Next(0, Exits.Length)]; }
 
 
