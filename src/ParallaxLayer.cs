@@ -1,5 +1,5 @@
 using UnityEngine;
-using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem;
 
 public class ParallaxLayer : MonoBehaviour
 {
@@ -22,7 +22,7 @@ public class ParallaxLayer : MonoBehaviour
     private void Update()
     {
         // determine mouse position
-        float diffX = Camera.main.ScreenToWorldPoint(UnityEngine.InputSystem.Mouse.current.position.ReadValue() + FocalPoint).x - _origin.x;
+        float diffX = Camera.main.ScreenToWorldPoint(Mouse.current.position.ReadValue() + FocalPoint).x - _origin.x;
         diffX = Mathf.Clamp(diffX, -MaxMouseDistance, MaxMouseDistance) / MaxMouseDistance;
 
         Vector2 target = Vector2.right * (diffX * MaxDistance * Sensitivity) + _origin;
